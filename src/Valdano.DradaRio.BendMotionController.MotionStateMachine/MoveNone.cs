@@ -1,0 +1,17 @@
+namespace Valdano.DradaRio.BendMotionController.MotionStateMachine
+{
+    /// <summary>
+    /// Class that defines the move none state.
+    /// </summary>
+    public class MoveNone : MoveStateBase 
+    {
+        /// <summary>
+        /// Handles the specified move state.
+        /// </summary>
+        /// <param name="moveState">State of the move.</param>
+        public override void Handle(MoveState moveState)
+        {
+            moveState.StateBase = new MoveAtStart();
+        }
+    }
+}

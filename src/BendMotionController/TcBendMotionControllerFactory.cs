@@ -6,7 +6,7 @@ using Valdano.DradaRio.CoreComponents.Interface.DataScope;
 using Valdano.DradaRio.ProcessDataModel;
 using Valdano.DradaRio.TaskFramework;
 using Valdano.DradaRio.ValdanoTechnologyInfra.ProcessDataModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using TrajectoryController__TcControlPointMotionController = Valdano.DradaRio.TrajectoryController.TcControlPointMotionController;
 
 

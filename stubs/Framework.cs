@@ -65,7 +65,7 @@ namespace Valdano.DradaRio.SystemFW.Helper
         public static void ReportStatus(int messageId, TeMessageType type, params object[] arguments)
         {
             Reported.Add(new TcReportedMessage { Id = messageId, Type = type, Arguments = arguments });
-            Console.WriteLine($"status {messageId} ({(int)type switch { 0 => "information", 1 => "warning", _ => "error" }}){(arguments.Length > 0 ? ": " + string.Join(", ", arguments) : "")}");
+            Console.WriteLine($"status {messageId} ({type.ToString().ToLowerInvariant()}){(arguments.Length > 0 ? ": " + string.Join(", ", arguments) : "")}");
         }
 
         public static void LogMessageInEnglish(int messageId, TeLoggingLevel level)

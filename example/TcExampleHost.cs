@@ -59,13 +59,14 @@ namespace BendMotionExample
 
             BuildCell();
             DataScope = new TcDataScope(new Uri("file:///example/part.drp"));
-            foreach (TcPDMObject root in new TcPDMObject[] { Cell, Part, Sequence, ToolingPlan, PartPositionPlan, new TcPartOrientationPlan(), new TcBendSimulationStoryBoardMetaData(), MotionPlan })
-            {
-                DataScope.Roots.Add(root);
-            }
+            var orientationPlan = new TcPartOrientationPlan();
             foreach (TcOperation operation in Sequence.Operations)
             {
-                DataScope.GetPDMObject<TcPartOrientationPlan>().BendOperationPartOrientationMap[operation] = new TcPartOrientation();
+                orientationPlan.BendOperationPartOrientationMap[operation] = new TcPartOrientation();
+            }
+            foreach (TcPDMObject root in new TcPDMObject[] { Cell, Part, Sequence, ToolingPlan, PartPositionPlan, orientationPlan, new TcBendSimulationStoryBoardMetaData(), MotionPlan })
+            {
+                DataScope.Roots.Add(root);
             }
 
             ViewNavigation = new TcViewNavigationManager { CurrentBendOperationIndex = bendIndex };

@@ -184,7 +184,8 @@ namespace Valdano.DradaRio.BendProcessDataModel
     public class TcMachineCell : TcPDMObject
     {
         public IEnumerable<T> GetMachines<T>() => GetChildren<T>();
-        public double GetRetainerLength() => GetMachines<TcBendMachine>().First().GetChildren<TcRetainer>().First().Length;
+        public TcRetainer GetRetainer() => GetMachines<TcBendMachine>().First().GetChildren<TcRetainer>().First();
+        public double GetRetainerLength() => GetRetainer().Length;
     }
 
     public class TcBendMachine : TcPDMObject

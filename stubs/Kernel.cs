@@ -223,7 +223,7 @@ namespace Valdano.DradaRio.BendTechnologyLib
 
         /// <summary>The part's datum from the cell: on the retainer's start, the material thickness up.</summary>
         public static TcPosition GetPartPositionForCell(TcOperation operation, TcMachineCell machineCell, double materialThickness) =>
-            TcPosition.Origin + machineCell.GetMachines<TcBendMachine>().First().GetChildren<TcRetainer>().First().GetAbsoluteTransform().Translation + TcVector.ZVector * materialThickness;
+            TcPosition.Origin + machineCell.GetRetainer().GetAbsoluteTransform().Translation + TcVector.ZVector * materialThickness;
     }
 
     public static class TcBackgaugeStrategyHelper

@@ -1,5 +1,6 @@
 using System.Linq;
 using BendMotionExample;
+using Valdano.DradaRio.AppFW.ViewManagement;
 using Valdano.DradaRio.SpaceClaimInfra.GeometryFramework;
 using Xunit;
 
@@ -26,11 +27,18 @@ namespace BendMotionController.Tests
                 afterStep: step => Assert.Equal(10 - step, host.Simulation.SimulationManager.State.Frame));
         }
 
-        [Fact]
-        public void WithoutFramesTheBeamAndUpperToolsArePlacedAndPutBack()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WithoutFramesTheBeamAndUpperToolsArePlacedAndPutBack(bool withoutSequence)
         {
             var host = new TcExampleHost();
             host.Sequence.Operations.Clear();
+            if (withoutSequence)
+            {
+                host.DataScope.Roots.Remove(host.Sequence);
+            }
+
             TcComponent upperTools = host.ToolAssemblies["U1"].GetComponentForElement();
             host.Drag(host.PressBeam, new TcVector(0, 0, -0.04), steps: 2, afterStep: step =>
             {
@@ -41,6 +49,18 @@ namespace BendMotionController.Tests
 
             Assert.Equal(0, host.PressBeam.GetComponentForElement().GetPlacementMatrix().Translation.Z, 6);
             Assert.Equal("(0.45, 0, 0)", upperTools.GetPlacementMatrix().Translation.ToString());
+        }
+
+        [Fact]
+        public void ASecondMoveCarriesOnlyTheUpperToolsOfTheSetupAtItsStart()
+        {
+            var host = new TcExampleHost(withSimulation: false);
+            TiMotionController controller = host.Drag(host.PressBeam, new TcVector(0, 0, -0.02));
+            host.ToolSetup.ToolAssemblyPositions.Remove(host.ToolAssemblies["U1"]);
+            controller.MoveObjectAtStart(host.PressBeam);
+            controller.MoveObject(host.PressBeam, TcTransform.CreateTranslation(new TcVector(0, 0, -0.02)), true);
+
+            Assert.Equal(0, host.ToolAssemblies["U1"].GetComponentForElement().GetPlacementMatrix().Translation.Z, 6);
         }
     }
 }

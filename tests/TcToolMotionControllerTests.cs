@@ -83,6 +83,16 @@ namespace BendMotionController.Tests
         }
 
         [Fact]
+        public void CancelBeforeAnyStepKeepsThePlacementOfAnEarlierMove()
+        {
+            TiMotionController controller = mHost.Drag(L1, new TcVector(0.2, 0, 0));
+            controller.MoveObjectAtStart(L1);
+            controller.CancelOperation();
+
+            Assert.Equal(0.7, L1X, 6);
+        }
+
+        [Fact]
         public void MoveBeforeStartDoesNothing()
         {
             TiMotionController controller = mHost.MotionControllerFactory.CreateMotionController(L1, mHost.Repository);

@@ -166,7 +166,7 @@ namespace Valdano.DradaRio.BendMotionController
         {
             var storyBoard = this.mDataScope.GetPDMObject<TcBendSimulationStoryBoardMetaData>().GetStoryBoard(this.mDataScope);
             bool isSimulationPossible = false;
-            if (this.mSimulationViewModel != null && this.mSimulationViewModel.SimulationStoryBoardFactory.CreateSimulationStoryBoard(TeSimulationContext.TSC_INSPECTION, storyBoard).FrameCount > 0)
+            if (this.mSimulationViewModel != null && this.mSimulationViewModel.SimulationStoryBoardFactory?.CreateSimulationStoryBoard(TeSimulationContext.TSC_INSPECTION, storyBoard)?.FrameCount > 0)
             {
                 isSimulationPossible = true;
             }
@@ -247,7 +247,7 @@ namespace Valdano.DradaRio.BendMotionController
                 // Once the View opens, based on prerequisits for simulation check whether SimulationViewModel is valid or not.
                 // If not valid, it wont be created.
                 var storyBoard1 = this.mDataScope.GetPDMObject<TcBendSimulationStoryBoardMetaData>().GetStoryBoard(this.mDataScope);
-                TiSimulationStoryBoard storyBoard = this.mSimulationViewModel.SimulationStoryBoardFactory.CreateSimulationStoryBoard(TeSimulationContext.TSC_INSPECTION, storyBoard1);
+                TiSimulationStoryBoard storyBoard = this.mSimulationViewModel.SimulationStoryBoardFactory?.CreateSimulationStoryBoard(TeSimulationContext.TSC_INSPECTION, storyBoard1);
                 if (storyBoard == null || storyBoard.FrameCount <= 0)
                 {
                     return;
@@ -299,6 +299,7 @@ namespace Valdano.DradaRio.BendMotionController
         /// </summary>
         private void CollectToolAssemblies()
         {
+            this.mUpperToolAssemblies.Clear();
             if (this.mToolSetUp != null)
             {
                 foreach (TiToolAssembly toolAssembly in this.mToolSetUp.ToolAssemblies)
@@ -340,7 +341,7 @@ namespace Valdano.DradaRio.BendMotionController
 
             var storyBoard = this.mDataScope.GetPDMObject<TcBendSimulationStoryBoardMetaData>().GetStoryBoard(this.mDataScope);
             bool isSimulationExist = false;
-            if (this.mSimulationViewModel != null && this.mSimulationViewModel.SimulationStoryBoardFactory.CreateSimulationStoryBoard(TeSimulationContext.TSC_INSPECTION, storyBoard).FrameCount > 0)
+            if (this.mSimulationViewModel != null && this.mSimulationViewModel.SimulationStoryBoardFactory?.CreateSimulationStoryBoard(TeSimulationContext.TSC_INSPECTION, storyBoard)?.FrameCount > 0)
             {
                 isSimulationExist = true;
             }

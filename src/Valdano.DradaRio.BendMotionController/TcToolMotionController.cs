@@ -198,6 +198,7 @@ namespace Valdano.DradaRio.BendMotionController
                 mCurrentOffset = mOrgOffset;
 
                 mToolAsmComp = mToolAssembly.GetComponentForElement();
+                mToolAsmOrig = mToolAsmComp.GetPlacementMatrix();
             }
 
             TiDataSessionManager dataSessionManager = TcComponentRegistry.Instance.GetRegisteredComponent<TiDataSessionManager>();

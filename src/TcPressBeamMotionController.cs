@@ -246,9 +246,9 @@ namespace Valdano.DradaRio.BendMotionController
 
                 // Once the View opens, based on prerequisits for simulation check whether SimulationViewModel is valid or not.
                 // If not valid, it wont be created.
-                var storyBoard1 = this.mDataScope.GetPDMObject<TcBendSimulationStoryBoardMetaData>().GetStoryBoard(this.mDataScope);
-                TiSimulationStoryBoard storyBoard = this.mSimulationViewModel.SimulationStoryBoardFactory?.CreateSimulationStoryBoard(TeSimulationContext.TSC_INSPECTION, storyBoard1);
-                if (storyBoard == null || storyBoard.FrameCount <= 0)
+                var storyBoard = this.mDataScope.GetPDMObject<TcBendSimulationStoryBoardMetaData>().GetStoryBoard(this.mDataScope);
+                TiSimulationStoryBoard simulationStoryBoard = this.mSimulationViewModel.SimulationStoryBoardFactory?.CreateSimulationStoryBoard(TeSimulationContext.TSC_INSPECTION, storyBoard);
+                if (simulationStoryBoard == null || simulationStoryBoard.FrameCount <= 0)
                 {
                     return;
                 }
@@ -348,13 +348,13 @@ namespace Valdano.DradaRio.BendMotionController
 
             if (this.mSimulationViewModel == null || !isSimulationExist)
             {
-                TcPressBeam storyBoard1 = movableObject as TcPressBeam;
-                if (storyBoard1 == null)
+                TcPressBeam pressBeam = movableObject as TcPressBeam;
+                if (pressBeam == null)
                 {
                     return;
                 }
 
-                this.mMovingPressBeam = storyBoard1.GetComponentForElement();
+                this.mMovingPressBeam = pressBeam.GetComponentForElement();
 
                 TcTransform pressBeamTransform = TcTransform.CreateTranslation(translation);
                 this.mMovingPressBeam.SetPlacement(pressBeamTransform);

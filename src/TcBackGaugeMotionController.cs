@@ -55,7 +55,7 @@ namespace Valdano.DradaRio.BendMotionController
     private TcBackGaugeFinger mBackGaugeFinger;
     private double mSnappingDistance;
     private double mPartThickness;
-    private TcVector mKernelTcpVect = new TcVector(0.0, 0.0, 0.0);
+    private TcVector mKernelTcpVect = TcVector.ZeroVector;
     private string mKernelStrategy;
 
     private TcDocument mDocument;
@@ -100,10 +100,10 @@ namespace Valdano.DradaRio.BendMotionController
       GetBackgaugeFingerBody();
       CreateSnapController();
 
-      var viewModel = TcComponentRegistry.Instance.GetRegisteredComponent<TiDataSessionManager>();
-      if (viewModel == null) return;
+      var dataSessionManager = TcComponentRegistry.Instance.GetRegisteredComponent<TiDataSessionManager>();
+      if (dataSessionManager == null) return;
 
-      var interactionResourceManager = viewModel.CurrentDataSession.InteractionResourceManager;
+      var interactionResourceManager = dataSessionManager.CurrentDataSession.InteractionResourceManager;
       var selectedPart = interactionResourceManager.GetSelectedObjects().OfType<TcPart>().FirstOrDefault();
       mIsPartSelected = selectedPart != null;
 
@@ -120,9 +120,9 @@ namespace Valdano.DradaRio.BendMotionController
 
     private void CreateSnapController()
     {
-      var viewModel = TcComponentRegistry.Instance.GetRegisteredComponent<TiDataSessionManager>();
-      if (viewModel == null || viewModel.CurrentDataSession == null) return;
-      var dataScope = viewModel.CurrentDataSession.DataScope;
+      var dataSessionManager = TcComponentRegistry.Instance.GetRegisteredComponent<TiDataSessionManager>();
+      if (dataSessionManager == null || dataSessionManager.CurrentDataSession == null) return;
+      var dataScope = dataSessionManager.CurrentDataSession.DataScope;
       var flipped = false;
       var orientationPlan = dataScope.GetPDMObject<TcPartOrientationPlan>();
       if (orientationPlan != null)
@@ -135,7 +135,7 @@ namespace Valdano.DradaRio.BendMotionController
       var otherBackGaugeFinger = mBackGaugeFinger.GetOtherFingerInBackgaugeSystem();
       var otherFingerPosition = otherBackGaugeFinger != null
         ? otherBackGaugeFinger.CurrentFingerOrigin
-        : new TcPosition(0.0, 0.0, 0.0);
+        : TcPosition.Origin;
       var leftBackGaugeFingerPos = mBackGaugeFinger.MountingPosition == TeBackGaugeMountingPosition.Left
         ? mBackGaugeFinger.CurrentFingerOrigin
         : otherFingerPosition;
@@ -215,14 +215,14 @@ namespace Valdano.DradaRio.BendMotionController
           : movementBounds[0].GetMaxCorner().Z;
       }
 
-      var x2MotioUnitBoundingBox = mBackGaugeFinger.GetX2MotionUnitBoundingBox();
-      TeRayObjectIntersection x2MotioUnitIntersection = TeRayObjectIntersection.Passing;
-      if (mBackGaugeFinger.IsMoveX2MotionUnitOnly && !x2MotioUnitBoundingBox.IsEmpty())
-        x2MotioUnitIntersection = x2MotioUnitBoundingBox.TryGetRayHit(currentFingerPosition + movementVector,
+      var x2MotionUnitBoundingBox = mBackGaugeFinger.GetX2MotionUnitBoundingBox();
+      TeRayObjectIntersection x2MotionUnitIntersection = TeRayObjectIntersection.Passing;
+      if (mBackGaugeFinger.IsMoveX2MotionUnitOnly && !x2MotionUnitBoundingBox.IsEmpty())
+        x2MotionUnitIntersection = x2MotionUnitBoundingBox.TryGetRayHit(currentFingerPosition + movementVector,
           -1.0 * movementVector, out hitPoint);
 
       if (rayObjectIntersection == TeRayObjectIntersection.Contact ||
-          x2MotioUnitIntersection == TeRayObjectIntersection.Contact)
+          x2MotionUnitIntersection == TeRayObjectIntersection.Contact)
       {
         movementVector = (rayObjectIntersection == TeRayObjectIntersection.Contact
                            ? new TcPosition(hitpointX, hitpointY, hitpointZ)
@@ -265,7 +265,7 @@ namespace Valdano.DradaRio.BendMotionController
       if (mManualPositioning)
       {
         TcBackgaugeMovementHelper.RenderCustomObject(null, mCustomObjectRepository, mBackGaugeFinger);
-        mKernelTcpVect = new TcVector(0.0, 0.0, 0.0);
+        mKernelTcpVect = TcVector.ZeroVector;
         mKernelStrategy = "Unknown";
         return;
       }
@@ -289,7 +289,7 @@ namespace Valdano.DradaRio.BendMotionController
           if (maxMovement > maxAllowedRange)
           {
             TcBackgaugeMovementHelper.RenderCustomObject(null, mCustomObjectRepository, mBackGaugeFinger);
-            mKernelTcpVect = new TcVector(0.0, 0.0, 0.0);
+            mKernelTcpVect = TcVector.ZeroVector;
             mKernelStrategy = "Unknown";
             return;
           }
@@ -300,7 +300,7 @@ namespace Valdano.DradaRio.BendMotionController
       if (!tcpResult.IsValid || tolerance > mSnappingDistance || tcpResult.Strategy.Contains("unknown"))
       {
         TcBackgaugeMovementHelper.RenderCustomObject(null, mCustomObjectRepository, mBackGaugeFinger);
-        mKernelTcpVect = new TcVector(0.0, 0.0, 0.0);
+        mKernelTcpVect = TcVector.ZeroVector;
         mKernelStrategy = "Unknown";
         mIsContactStop = false;
 
@@ -462,8 +462,8 @@ namespace Valdano.DradaRio.BendMotionController
 
     private Tuple<double, double> GetZDirectionLimitsForBackgaugeFinger(TcBackGaugeFinger backGaugeFinger, TcBox box)
     {
-      var viewModel = TcComponentRegistry.Instance.GetRegisteredComponent<TiDataSessionManager>();
-      var selectedBackgaugeFingers = viewModel.CurrentDataSession.InteractionResourceManager.GetSelectedObjects()
+      var dataSessionManager = TcComponentRegistry.Instance.GetRegisteredComponent<TiDataSessionManager>();
+      var selectedBackgaugeFingers = dataSessionManager.CurrentDataSession.InteractionResourceManager.GetSelectedObjects()
         .OfType<TcBackGaugeFinger>().ToList();
       if (!selectedBackgaugeFingers.Any())
         selectedBackgaugeFingers = backGaugeFinger.BackGaugeSystem.BackGaugeFingers.ToList();

@@ -44,11 +44,11 @@ namespace Valdano.DradaRio.BendMotionController
 
         private static TcBackGaugeSystem GetBackGaugeSystem(TiDataScope dataScope)
         {
-            TcMachineCell machinetCell = dataScope.GetPDMObject<TcMachineCell>();
-            if (machinetCell == null)
+            TcMachineCell machineCell = dataScope.GetPDMObject<TcMachineCell>();
+            if (machineCell == null)
                 return null;
             
-            TcBendMachine bendMachine = machinetCell.GetChildren<TcBendMachine>().FirstOrDefault();
+            TcBendMachine bendMachine = machineCell.GetChildren<TcBendMachine>().FirstOrDefault();
             if (bendMachine == null)
                 return null;
 

@@ -81,8 +81,7 @@ namespace Valdano.DradaRio.BendMotionController
         {
             var partOffset = translateInX.GetTransformComponentData().TranslationVector.GetX();
 
-            var temp = partOffset - this.mPartOffset;
-            TriggerKernelMove(mOperation as TcBendOperation, temp, true);
+            TriggerKernelMove(mOperation as TcBendOperation, partOffset - this.mPartOffset, true);
 
             this.mPartOffset = partOffset;
         }
@@ -107,7 +106,7 @@ namespace Valdano.DradaRio.BendMotionController
             //After cancel move, we are triggering move with the offset difference to bring back the part to its old state.
             if (mOperation != null)
             {
-                TriggerKernelMove(mOperation as TcBendOperation, (-1) * this.mPartOffset, true);
+                TriggerKernelMove(mOperation as TcBendOperation, -this.mPartOffset, true);
                 TriggerKernelMove(mOperation as TcBendOperation, 0, false);
                 this.mPartOffset = 0;
             }

@@ -240,9 +240,8 @@ namespace Valdano.DradaRio.BendMotionController
             mToolAsmComp = mToolAssembly.GetComponentForElement();
             this.mToolAsmOrig = mToolAsmComp.GetPlacementMatrix();
 
-            var extrudeLength = mRetainerLength;
             var leftBoundary = -GetMaxOverhang(true);
-            var rightBoundary = extrudeLength + GetMaxOverhang(false) - mToolAssembly.GetAssemblyLength().Value;
+            var rightBoundary = mRetainerLength + GetMaxOverhang(false) - mToolAssembly.GetAssemblyLength().Value;
 
             leftBoundary += mOffsetLeftDueToOtherSelectedToolAssemblies;
             rightBoundary -= mOffsetRightDueToOtherSelectedToolAssemblies;
@@ -276,16 +275,16 @@ namespace Valdano.DradaRio.BendMotionController
                 if (!(customObject is null) && !(this.mToolSetup is null) && !isFinalTransformation)
                 {
                     // Preview: red on overlap, orange on a left extent, gray otherwise.
-                    TcToolSetupValidationAlgorithm.ValidateExtentsForMoveTool(this.mToolSetup, this.mToolAssembly, newOffset, this.mSelectedToolAssemblies, extrudeLength, out var leftExtent, out _, out var overlapExtentOccurred, this.mMinDistanceBetweenToolAssemblies);
+                    TcToolSetupValidationAlgorithm.ValidateExtentsForMoveTool(this.mToolSetup, this.mToolAssembly, newOffset, this.mSelectedToolAssemblies, mRetainerLength, out var leftExtent, out _, out var overlapExtentOccurred, this.mMinDistanceBetweenToolAssemblies);
                     if (overlapExtentOccurred)
                     {
                         this.mToolAsmComp.SetColor(Color.Red);
                     }
                     else
                     {
-                        bool showLeftExtendWarning = TcAccuracy.CompareLengths(Math.Abs(leftExtent), 0) > 0;
-                        customObject.Graphic = ShowScale(center, extrudeLength, 0.005);
-                        this.mToolAsmComp.SetColor(showLeftExtendWarning && !IsKeyPressed(TeKey.Shift) ? Color.DarkOrange : Color.DarkGray);
+                        bool showLeftExtentWarning = TcAccuracy.CompareLengths(Math.Abs(leftExtent), 0) > 0;
+                        customObject.Graphic = ShowScale(center, mRetainerLength, 0.005);
+                        this.mToolAsmComp.SetColor(showLeftExtentWarning && !IsKeyPressed(TeKey.Shift) ? Color.DarkOrange : Color.DarkGray);
                     }
                 }
             }
@@ -460,10 +459,10 @@ namespace Valdano.DradaRio.BendMotionController
 
             if (operations.Any())
             {
-                IEnumerable<int> operationIndecies = operations.Select(p => mBendSequence.Operations.IndexOf(p));
+                IEnumerable<int> operationIndices = operations.Select(p => mBendSequence.Operations.IndexOf(p));
 
                 var interactionHandler = new TcKernelInteractionHandler();
-                interactionHandler.MovePart(offset, operationIndecies);
+                interactionHandler.MovePart(offset, operationIndices);
             }
         }
 
@@ -479,7 +478,7 @@ namespace Valdano.DradaRio.BendMotionController
                 return;
             }
 
-            var currentOperationPosition = mPartPositionPlan.GetPartPosition((TiBendOperation)(mBendOperation as TcBendOperation)) as TcPartPosition;
+            var currentOperationPosition = mPartPositionPlan.GetPartPosition(mBendOperation as TcBendOperation) as TcPartPosition;
 
             if (currentOperationPosition != null)
             {

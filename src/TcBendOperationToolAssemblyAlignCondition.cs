@@ -123,11 +123,11 @@ namespace Valdano.DradaRio.BendMotionController
             }
 
             // update part position plan
-            UpdatedPartPositionPlan(mToolAssembly, operation, GetPartAlignment(alignPosition));
+            UpdatePartPositionPlan(mToolAssembly, operation, GetPartAlignment(alignPosition));
 
         }
 
-        private void UpdatedPartPositionPlan(TcToolAssembly updatedRefAssembly, TcOperation operation, TePartAlignment partAlignment)
+        private void UpdatePartPositionPlan(TcToolAssembly updatedRefAssembly, TcOperation operation, TePartAlignment partAlignment)
         {
             //Refresh the current bend operation index based. This is for currentBendOperationIndex chnages from GUI for which this methos is called.
             var currentDataSession = TcComponentRegistry.Instance.GetRegisteredComponent<TiDataSessionManager>().CurrentDataSession;

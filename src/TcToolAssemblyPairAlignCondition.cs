@@ -275,12 +275,12 @@ namespace Valdano.DradaRio.BendMotionController
         /// <param name="alignPosition">Position where the movable tool assembly shall align.</param>
         private void UpdateToolPositionPlan(TeAlignmentPosition alignPosition)
         {
-            TiDataSession tdataSession = TcComponentRegistry.Instance.GetRegisteredComponent<TiDataSessionManager>().CurrentDataSession;
-            if (tdataSession != null)
+            TiDataSession dataSession = TcComponentRegistry.Instance.GetRegisteredComponent<TiDataSessionManager>().CurrentDataSession;
+            if (dataSession != null)
             {
-                int currentViewIndex = tdataSession.InteractionResourceManager.ViewNavigationManager.CurrentBendOperationIndex;
-                tdataSession.InteractionResourceManager.ViewNavigationManager.IsRequiredToCheckCollision = false;
-                tdataSession.InteractionResourceManager.ViewNavigationManager.SetCurrentIndex(currentViewIndex, true);
+                int currentViewIndex = dataSession.InteractionResourceManager.ViewNavigationManager.CurrentBendOperationIndex;
+                dataSession.InteractionResourceManager.ViewNavigationManager.IsRequiredToCheckCollision = false;
+                dataSession.InteractionResourceManager.ViewNavigationManager.SetCurrentIndex(currentViewIndex, true);
             }
 
             double toolassemblyOffSet = this.CalculateOffsetForToolAssembly(alignPosition);
@@ -290,9 +290,9 @@ namespace Valdano.DradaRio.BendMotionController
             double defaultExtent = TcComponentRegistry.Instance.GetRegisteredComponent<TiApplicationSettingsManager>().GetValue<double>("Bend.ToolingPlan.DefaultExtent");
 
             TcToolSetupValidationAlgorithm.ValidateExtentsForMoveTool(
-                moveAssemblyToolSetup, this.mMovableToolAssembly, toolassemblyOffSet, Enumerable.Empty<TcToolAssembly>(), machineCell.GetRetainerLength(), out double maxExtent, out bool isWorkingLengthExtent, out bool isSpaceExists, defaultExtent);
+                moveAssemblyToolSetup, this.mMovableToolAssembly, toolassemblyOffSet, Enumerable.Empty<TcToolAssembly>(), machineCell.GetRetainerLength(), out double maxExtent, out bool isWorkingLengthExtent, out bool overlapExtentOccurred, defaultExtent);
 
-            if (TcAccuracy.CompareLengths(System.Math.Abs(maxExtent), 0) == 1 || isSpaceExists == true)
+            if (TcAccuracy.CompareLengths(System.Math.Abs(maxExtent), 0) == 1 || overlapExtentOccurred == true)
             {
                 TcMessageUtility.ReportStatus(DoNotMoveLowerPressBeamMessageId, TeMessageType.INFORMATION);
                 return;

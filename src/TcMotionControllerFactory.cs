@@ -7,7 +7,7 @@ using Valdano.DradaRio.ProcessDataModel;
 using Valdano.DradaRio.TaskFramework;
 using Valdano.DradaRio.ValdanoTechnologyInfra.ProcessDataModel;
 using Unity;
-using TrajectoryController__TcControlPointMotionController = Valdano.DradaRio.TrajectoryController.TcControlPointMotionController;
+using TcControlPointMotionController = Valdano.DradaRio.TrajectoryController.TcControlPointMotionController;
 
 
 namespace Valdano.DradaRio.BendMotionController
@@ -71,7 +71,7 @@ namespace Valdano.DradaRio.BendMotionController
                 }
                 else if (selectedCustomObject.GetType() == typeof(TcMotionPlan))
                 {
-                    motionController = new TrajectoryController__TcControlPointMotionController(mDataScope, mViewNavigationManager, TaskFactory, customObjectRepository);
+                    motionController = new TcControlPointMotionController(mDataScope, mViewNavigationManager, TaskFactory, customObjectRepository);
                 }
                 else if (selectedCustomObject.GetType() == typeof(TcBendTable))
                 {

@@ -1,4 +1,4 @@
-using ValdanoSimulationTechnologyInfra = Valdano.DradaRio.ValdanoTechnologyInfra.ProcessDataModel;
+using TechnologyProcessDataModel = Valdano.DradaRio.ValdanoTechnologyInfra.ProcessDataModel;
 using BendingModel = Valdano.DradaRio.BendProcessDataModel;
 using SpaceClaimInfrastructure = Valdano.DradaRio.SpaceClaimInfra.GeometryFramework;
 
@@ -6,20 +6,20 @@ namespace Valdano.DradaRio.BendMotionController
 {
     public class TcOperationWrapper
     {
-        private readonly ValdanoSimulationTechnologyInfra.TcOperation mOperation;
+        private readonly TechnologyProcessDataModel.TcOperation mOperation;
 
-        public TcOperationWrapper(ValdanoSimulationTechnologyInfra.TcOperation operation)
+        public TcOperationWrapper(TechnologyProcessDataModel.TcOperation operation)
         {
             this.mOperation = operation;
-            this.Cast();
+            this.ReadOperationProperties();
         }
         public double BendLineLength { get; set; } = 0;
         public double AssemblyTolerance { get; set; } = 0;
-        public SpaceClaimInfrastructure.TcPosition StartPoint { get; set; } = new SpaceClaimInfrastructure.TcPosition(0, 0, 0);
-        public SpaceClaimInfrastructure.TcPosition EndPoint { get; set; } = new SpaceClaimInfrastructure.TcPosition(0, 0, 0);
+        public SpaceClaimInfrastructure.TcPosition StartPoint { get; set; } = SpaceClaimInfrastructure.TcPosition.Origin;
+        public SpaceClaimInfrastructure.TcPosition EndPoint { get; set; } = SpaceClaimInfrastructure.TcPosition.Origin;
 
 
-        private void Cast()
+        private void ReadOperationProperties()
         {
             if (mOperation == null)
             {
@@ -57,8 +57,8 @@ namespace Valdano.DradaRio.BendMotionController
             {
                 this.BendLineLength = 0;
                 this.AssemblyTolerance = 0;
-                this.StartPoint = new SpaceClaimInfrastructure.TcPosition(0, 0, 0);
-                this.EndPoint = new SpaceClaimInfrastructure.TcPosition(0, 0, 0);
+                this.StartPoint = SpaceClaimInfrastructure.TcPosition.Origin;
+                this.EndPoint = SpaceClaimInfrastructure.TcPosition.Origin;
             }
         }
     }

@@ -8,9 +8,9 @@ using Valdano.DradaRio.TaskFramework;
 using Valdano.DradaRio.ValdanoTechnologyInfra.ProcessDataModel;
 using Valdano.DradaRio.SystemFW.Helper;
 using Valdano.DradaRio.SystemFW;
-using AppFW_UIFramework_TiPropertyPageManager = Valdano.DradaRio.AppFW.UIFramework.TiPropertyPageManager;
+using TiPropertyPageManager = Valdano.DradaRio.AppFW.UIFramework.TiPropertyPageManager;
 using Valdano.DradaRio.BendProcessDataModel;
-using SpaceClaimInfraInterface__TeBendingType = Valdano.DradaRio.SpaceClaimInfra.SpaceClaimInfraInterface.TeBendingType;
+using TeBendingType = Valdano.DradaRio.SpaceClaimInfra.SpaceClaimInfraInterface.TeBendingType;
 
 namespace Valdano.DradaRio.BendMotionController
 {
@@ -39,7 +39,7 @@ namespace Valdano.DradaRio.BendMotionController
                     {
                         var currentBendIndex = currentDataSession.InteractionResourceManager.ViewNavigationManager.CurrentBendOperationIndex;
                         var bendCurrentOperation = currentDataSession.InteractionResourceManager.DataScope.GetPDMObject<TcBendSequence>().Operations[currentBendIndex] as TcBendOperation;
-                        if (bendCurrentOperation != null && bendCurrentOperation.BendingType == SpaceClaimInfraInterface__TeBendingType.Form)
+                        if (bendCurrentOperation != null && bendCurrentOperation.BendingType == TeBendingType.Form)
                         {
                             TcMessageUtility.ReportStatus(23315017, TeMessageType.Information);
                             TcMessageUtility.LogMessageInEnglish(23315017, TeLoggingLevel.Info);
@@ -52,7 +52,7 @@ namespace Valdano.DradaRio.BendMotionController
                             if (taskFactory != null)
                             {
                                 taskFactory.CreateAndQueueTask(taskTypeId, param);
-                                TcComponentRegistry.Instance.GetRegisteredComponent<AppFW_UIFramework_TiPropertyPageManager>().RefreshPropertyPage();
+                                TcComponentRegistry.Instance.GetRegisteredComponent<TiPropertyPageManager>().RefreshPropertyPage();
                             }
                         }
                     }

@@ -32,13 +32,13 @@ namespace BendMotionExample
         public static int Main(string[] args)
         {
             var words = new List<string>(args);
-            int bendIndex = (int)TakeOption(words, "--bend", 0);
-            int steps = (int)TakeOption(words, "--steps", 5);
             bool cancel = words.Remove("--cancel");
             bool ctrl = words.Remove("--ctrl");
             bool withSimulation = !words.Remove("--no-simulation");
             try
             {
+                int bendIndex = (int)TakeOption(words, "--bend", 0);
+                int steps = (int)TakeOption(words, "--steps", 5);
                 var host = new TcExampleHost(bendIndex, withSimulation);
                 if (ctrl)
                 {

@@ -21,5 +21,11 @@ namespace BendMotionController.Tests
             Assert.Equal("TcPressBeamMotionController", Controller(host.PressBeam));
             Assert.Null(Controller(host.Sequence[0]));
         }
+
+        [Fact]
+        public void ANonNumericOptionGivesTheUsage()
+        {
+            Assert.Equal(2, Program.Main(new[] { "controllers", "--bend", "x" }));
+        }
     }
 }
